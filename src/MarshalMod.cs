@@ -5,13 +5,10 @@ using System.Linq;
 using HarmonyLib;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.SaveSystem;
-using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.CampaignSystem.Election;
 using TaleWorlds.Core;
 using TaleWorlds.Localization;
 using System.Windows.Forms;
-using TaleWorlds.CampaignSystem.MapEvents;
-using TaleWorlds.SaveSystem.Load;
 
 using Module = TaleWorlds.MountAndBlade.Module;
 using TaleWorlds.MountAndBlade;

@@ -1,19 +1,13 @@
 using System;
 using HarmonyLib;
-using MarshalMod.CampaignMaster;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
-using TaleWorlds.Utilities;
 
 using System.Windows.Forms;
-using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Localization;
-using TaleWorlds.ObjectSystem;
-using TaleWorlds.CampaignSystem.GameMenus;
 using TaleWorlds.SaveSystem;
-using TaleWorlds.CampaignSystem.Roster;
 
 namespace MarshalMod
 {
