@@ -280,7 +280,7 @@ namespace MarshalMod
                     else
                     {
                         float num2 = winChances.Find((Tuple<DecisionOutcome, float> x) => x.Item1 == decisionOutcome).Item2;
-                        num = (int)(tuple.Item2 - num2) * 100 * 5;
+                        num = (int)((tuple.Item2 - num2) * 100 * 5);
                     }
                     break;
                 case Supporter.SupportWeights.StayNeutral:
