@@ -45,15 +45,11 @@ namespace TaleWorlds.Core
 
 namespace TaleWorlds.Library
 {
-    public struct Color
-    {
-        public Color(float red, float green, float blue) { Red = red; Green = green; Blue = blue; }
-        public readonly float Red, Green, Blue;
-    }
+    public struct Color { }
 
     public static class Colors
     {
-        public static readonly Color Green = new Color(0f, 1f, 0f);
+        public static readonly Color Green = new Color();
     }
 
     public static class MathF

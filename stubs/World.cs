@@ -78,7 +78,7 @@ namespace TaleWorlds.CampaignSystem
         public static List<MobileParty> All => Campaign.Current.MobileParties;
         public static MobileParty MainParty => Campaign.Current.MainParty;
         public Hero LeaderHero { get; }
-        public int Troops { get; set; }
+        public int Troops { get; }
         public bool IsLordParty => LeaderHero != null;
         public Army Army { get; internal set; }
         public bool IsJoiningArmy { get; internal set; }
