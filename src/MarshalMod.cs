@@ -181,7 +181,7 @@ namespace MarshalMod
                             {
                                 foreach (var Party in MobileParty.All)
                                 {
-                                    if (Party.IsLordParty && Party.LeaderHero.Clan.Kingdom != null)
+                                    if (Party.IsLordParty && Party.LeaderHero != null && Party.LeaderHero.Clan.Kingdom != null)
                                     {
                                         if (clan.Kingdom == Party.LeaderHero.Clan.Kingdom)
                                         {
@@ -282,7 +282,7 @@ namespace MarshalMod
             clock = clock + 1;
             foreach(var Party in MobileParty.All) 
             {
-                if (Party.IsLordParty && Party.LeaderHero.Clan.Kingdom != null)
+                if (Party.IsLordParty && Party.LeaderHero != null && Party.LeaderHero.Clan.Kingdom != null)
                 {
                     if (Party.LeaderHero.Clan.Kingdom == Hero.MainHero.Clan.Kingdom && Party.LeaderHero.IsFactionLeader && Party != MobileParty.MainParty)
                     {
@@ -424,7 +424,7 @@ namespace MarshalMod
 
         public void AiHourlyTick(MobileParty mobileParty, PartyThinkParams p)
         {
-            if (mobileParty.IsLordParty && mobileParty.LeaderHero.Clan.Kingdom != null && mobileParty.Army != null)
+            if (mobileParty.IsLordParty && mobileParty.LeaderHero != null && mobileParty.LeaderHero.Clan.Kingdom != null && mobileParty.Army != null)
             {
                 if (mobileParty.LeaderHero.Clan.Name.ToString() == marshalList[mobileParty.LeaderHero.Clan.Kingdom.Name.ToString()] && mobileParty.LeaderHero.Clan.Leader == mobileParty.LeaderHero)
                 {

@@ -71,15 +71,17 @@ namespace TaleWorlds.CampaignSystem
         public MobileParty(Hero leaderHero, int troops)
         {
             LeaderHero = leaderHero;
+            IsLordParty = leaderHero != null;
             Troops = troops;
             All.Add(this);
         }
 
         public static List<MobileParty> All => Campaign.Current.MobileParties;
         public static MobileParty MainParty => Campaign.Current.MainParty;
-        public Hero LeaderHero { get; }
+        // Null once the leader is taken from the party, which stays a lord party.
+        public Hero LeaderHero { get; set; }
         public int Troops { get; }
-        public bool IsLordParty => LeaderHero != null;
+        public bool IsLordParty { get; }
         public Army Army { get; internal set; }
         public bool IsJoiningArmy { get; internal set; }
         // What the party's AI took in its last hourly think.
@@ -150,7 +152,7 @@ namespace TaleWorlds.CampaignSystem.ComponentInterfaces
 {
     public class DiplomacyModel
     {
-        public float GetClanStrength(Clan clan) => MobileParty.All.Where(party => party.IsLordParty && party.LeaderHero.Clan == clan).Sum(party => party.Troops);
+        public float GetClanStrength(Clan clan) => MobileParty.All.Where(party => party.LeaderHero?.Clan == clan).Sum(party => party.Troops);
     }
 
     public abstract class ArmyManagementCalculationModel

@@ -52,6 +52,20 @@ namespace MarshalMod.Tests
         }
 
         [Fact]
+        public void LordPartyWithoutItsLeaderLeavesTheTicksAndElectionsRunning()
+        {
+            Campaign campaign = Start();
+            PartyOf("dey Folcun").LeaderHero = null;
+
+            for (int day = 1; day <= 6; day++)
+            {
+                campaign.PassDay();
+            }
+
+            Assert.Contains("Sturgia has elected", Output);
+        }
+
+        [Fact]
         public void LoneClanIsTemporaryMarshalAndThePlayerIsTold()
         {
             Campaign campaign = Start();
