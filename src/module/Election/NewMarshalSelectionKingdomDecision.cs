@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Security.Policy;
 using System.Windows.Forms;
 using HarmonyLib;
 using Helpers;
@@ -13,7 +11,6 @@ using TaleWorlds.Core;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.SaveSystem;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace MarshalMod
 {
