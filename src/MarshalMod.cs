@@ -430,10 +430,10 @@ namespace MarshalMod
                 {
                     if (mobileParty.IsJoiningArmy || mobileParty.Army.LeaderParty != mobileParty)
                     {
-                        float num = 1f;
+                        float score = 1f;
                         AiBehavior aiBehavior = AiBehavior.None;
-                        AIBehaviorTuple item = new AIBehaviorTuple(mobileParty.Army.LeaderParty, aiBehavior, false);
-                        p.AIBehaviorScores.Add(item, num);
+                        AIBehaviorTuple armyLeaderBehavior = new AIBehaviorTuple(mobileParty.Army.LeaderParty, aiBehavior, false);
+                        p.AIBehaviorScores.Add(armyLeaderBehavior, score);
                     }
                 }
             }

@@ -121,7 +121,7 @@ namespace MarshalMod
 
         public override IEnumerable<DecisionOutcome> DetermineInitialCandidates()
         {
-            Dictionary<Clan, float> dictionary = new Dictionary<Clan, float>();
+            Dictionary<Clan, float> clanStrengths = new Dictionary<Clan, float>();
             foreach (Clan clan in Kingdom.Clans)
             {
                 if (!clan.IsUnderMercenaryService && clan != Kingdom.RulingClan)
@@ -131,11 +131,11 @@ namespace MarshalMod
                     {
                         clanStrength = Campaign.Current.Models.DiplomacyModel.GetClanStrength(clan);
                     }
-                    dictionary.Add(clan, clanStrength);
+                    clanStrengths.Add(clan, clanStrength);
                 }
             }
 
-            if (dictionary.Count <= 0)
+            if (clanStrengths.Count <= 0)
             {
                 foreach (Clan clan in Kingdom.Clans)
                 {
@@ -143,18 +143,18 @@ namespace MarshalMod
                     {
                         float clanStrength = 0f;
                         clanStrength = Campaign.Current.Models.DiplomacyModel.GetClanStrength(clan);
-                        dictionary.Add(clan, clanStrength);
+                        clanStrengths.Add(clan, clanStrength);
                     }
                 }
 
             }
-            IEnumerable<KeyValuePair<Clan, float>> source = from t in dictionary
-                                                            orderby t.Value descending
-                                                            select t;
-            IEnumerable<KeyValuePair<Clan, float>> enumerable = source.Take(3); //Try generate a Marshal list close to original
-            foreach (KeyValuePair<Clan, float> keyValuePair in enumerable)
+            IEnumerable<KeyValuePair<Clan, float>> clansByStrength = from t in clanStrengths
+                                                                     orderby t.Value descending
+                                                                     select t;
+            IEnumerable<KeyValuePair<Clan, float>> strongestClans = clansByStrength.Take(3); //Try generate a Marshal list close to original
+            foreach (KeyValuePair<Clan, float> candidate in strongestClans)
             {
-                yield return new MarshalSelectionDecisionOutcome(keyValuePair.Key.Leader);
+                yield return new MarshalSelectionDecisionOutcome(candidate.Key.Leader);
             }
             yield break;
         }
@@ -179,13 +179,13 @@ namespace MarshalMod
         {
             supportWeightOfSelectedOutcome = Supporter.SupportWeights.SlightlyFavor;
             DecisionOutcome result = null;
-            float num = 0f;
+            float bestMerit = 0f;
             foreach (DecisionOutcome decisionOutcome in possibleOutcomes)
             {
-                float num2 = CalculateMeritOfOutcomeForClan(supporter.Clan, decisionOutcome);
-                if (num2 > num)
+                float merit = CalculateMeritOfOutcomeForClan(supporter.Clan, decisionOutcome);
+                if (merit > bestMerit)
                 {
-                    num = num2; 
+                    bestMerit = merit; 
                     result = decisionOutcome; //Use best merit as the decision. Calculate the support level afterward by fixed rule.
                 }
             }
@@ -202,24 +202,24 @@ namespace MarshalMod
         {
             if (selectedOutcome != null && selectedOutcome.InitialMerit > 0f)//DecisionOutcome main vote attraction calculation
             {
-                int num = Enum.GetValues(typeof(Supporter.SupportWeights)).Length;
-                float num2 = clan.Influence; 
-                float num3 = 0f;
+                int supportWeightCount = Enum.GetValues(typeof(Supporter.SupportWeights)).Length;
+                float clanInfluence = clan.Influence; 
+                float sponsorRelation = 0f;
                 if (selectedOutcome.SponsorClan != null)
                 {
-                    num3 = MathF.Clamp((float)(clan.Leader.GetRelation(selectedOutcome.SponsorClan.Leader) * 2 / 60), -2f, 2f);
+                    sponsorRelation = MathF.Clamp((float)(clan.Leader.GetRelation(selectedOutcome.SponsorClan.Leader) * 2 / 60), -2f, 2f);
                 }
-                float num4 = CalculateMeritOfOutcomeForClan(clan, selectedOutcome);
-                for (int num5 = num - 1; num5 > 1; num5--)
+                float merit = CalculateMeritOfOutcomeForClan(clan, selectedOutcome);
+                for (int supportWeight = supportWeightCount - 1; supportWeight > 1; supportWeight--)
                 {
-                    if (num5 != 1 && num5 != 0)
+                    if (supportWeight != 1 && supportWeight != 0)
                     {
-                        int influenceCostOfSupport = GetInfluenceCostOfSupport_Marshal((Supporter.SupportWeights)num5);
-                        if (MBRandom.RandomFloat < num4 / 15 && num2 > (float)influenceCostOfSupport * (10 - num4)) // adjust to a smaller degree of support due to tighter "budget", but still mostly support. Influence check is not in vanilla
+                        int influenceCostOfSupport = GetInfluenceCostOfSupport_Marshal((Supporter.SupportWeights)supportWeight);
+                        if (MBRandom.RandomFloat < merit / 15 && clanInfluence > (float)influenceCostOfSupport * (10 - merit)) // adjust to a smaller degree of support due to tighter "budget", but still mostly support. Influence check is not in vanilla
                         {
-                            return (Supporter.SupportWeights)num5;
+                            return (Supporter.SupportWeights)supportWeight;
                         }
-                        num4 *= 1.3f;
+                        merit *= 1.3f;
                     }
                 }
             }
@@ -265,37 +265,37 @@ namespace MarshalMod
 
         public override int GetInfluenceCost(DecisionOutcome decisionOutcome, Supporter.SupportWeights supportWeight, List<Tuple<DecisionOutcome, float>> winChances)
         {
-            int num;
+            int influenceCost;
             switch (supportWeight)
             {
                 case Supporter.SupportWeights.Choose: //quote from AfterRule Clan Merit system for attractiveness adjusting. Highest merit given bonus of considerable-but-most-likely-not-enough influence. Lower supports need lower payment, proportional to difference in % attraction.
-                    Tuple<DecisionOutcome, float> tuple = winChances.MaxBy((Tuple<DecisionOutcome, float> x) => x.Item2);
-                    if (tuple.Item1 == decisionOutcome)
+                    Tuple<DecisionOutcome, float> likeliestOutcome = winChances.MaxBy((Tuple<DecisionOutcome, float> x) => x.Item2);
+                    if (likeliestOutcome.Item1 == decisionOutcome)
                     {
-                        num = 0;
+                        influenceCost = 0;
                     }
                     else
                     {
-                        float num2 = winChances.Find((Tuple<DecisionOutcome, float> x) => x.Item1 == decisionOutcome).Item2;
-                        num = (int)((tuple.Item2 - num2) * 100 * 5);
+                        float winChance = winChances.Find((Tuple<DecisionOutcome, float> x) => x.Item1 == decisionOutcome).Item2;
+                        influenceCost = (int)((likeliestOutcome.Item2 - winChance) * 100 * 5);
                     }
                     break;
                 case Supporter.SupportWeights.StayNeutral:
-                    num = 0;
+                    influenceCost = 0;
                     break;
                 case Supporter.SupportWeights.SlightlyFavor:
-                    num = 7; //see above
+                    influenceCost = 7; //see above
                     break;
                 case Supporter.SupportWeights.StronglyFavor:
-                    num = 15; //see above
+                    influenceCost = 15; //see above
                     break;
                 case Supporter.SupportWeights.FullyPush:
-                    num = 25; //see above
+                    influenceCost = 25; //see above
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("supportWeight", supportWeight, null);
             }
-            return num;
+            return influenceCost;
         }
 
         public override TextObject GetSecondaryEffects()
