@@ -91,15 +91,15 @@ namespace MarshalMod
                     List<float> kingdomTotalStrengths = Kingdom.Clans.Select(t => Campaign.Current.Models.DiplomacyModel.GetClanStrength(t)).OrderByDescending(t => t).ToList();
 
                     var factor1 = (6 / (kingdomTotalStrengths.First() - kingdomTotalStrengths.Last()));
-                    var factor2 = ((6f) / ((float)2 - (factor1 * kingdomTotalStrengths.First())));
+                    var factor2 = 6f / (2 - factor1 * kingdomTotalStrengths.First());
                     merit += Campaign.Current.Models.DiplomacyModel.GetClanStrength(marshalCandidate.Clan) * factor1 + factor2;
 
                     if (marshalCandidate.Clan != null)
                     {
-                        merit *= (float)((int)100 + clan.Leader.GetRelation(marshalCandidate.Clan.Leader)) / (float)100;
+                        merit *= (100 + clan.Leader.GetRelation(marshalCandidate.Clan.Leader)) / 100f;
                     }
 
-                    merit *= ((float)2 + MBRandom.RandomFloatRanged(1)) / 3; //Random bit
+                    merit *= (2 + MBRandom.RandomFloatRanged(1)) / 3; //Random bit
 
                     if (marshalCandidate.Clan.Name + "" == MarshalCampaignBehavior.marshalList[marshalCandidate.Clan.Kingdom.Name + ""])
                     {
@@ -115,8 +115,7 @@ namespace MarshalMod
                 MessageBox.Show("Error on CalculateMeritOfOutcomeForClan" + e.Message);
             }
 
-            float result = Math.Min(merit, 10); //cap it. Too strong is boring. Enough to overrule opinion.
-            return result;
+            return Math.Min(merit, 10); //cap it. Too strong is boring. Enough to overrule opinion.
         }
 
         public override IEnumerable<DecisionOutcome> DetermineInitialCandidates()
@@ -207,7 +206,7 @@ namespace MarshalMod
                 float sponsorRelation = 0f;
                 if (selectedOutcome.SponsorClan != null)
                 {
-                    sponsorRelation = MathF.Clamp((float)(clan.Leader.GetRelation(selectedOutcome.SponsorClan.Leader) * 2 / 60), -2f, 2f);
+                    sponsorRelation = MathF.Clamp(clan.Leader.GetRelation(selectedOutcome.SponsorClan.Leader) * 2 / 60, -2f, 2f);
                 }
                 float merit = CalculateMeritOfOutcomeForClan(clan, selectedOutcome);
                 for (int supportWeight = supportWeightCount - 1; supportWeight > 1; supportWeight--)
@@ -215,7 +214,7 @@ namespace MarshalMod
                     if (supportWeight != 1 && supportWeight != 0)
                     {
                         int influenceCostOfSupport = GetInfluenceCostOfSupport_Marshal((Supporter.SupportWeights)supportWeight);
-                        if (MBRandom.RandomFloat < merit / 15 && clanInfluence > (float)influenceCostOfSupport * (10 - merit)) // adjust to a smaller degree of support due to tighter "budget", but still mostly support. Influence check is not in vanilla
+                        if (MBRandom.RandomFloat < merit / 15 && clanInfluence > influenceCostOfSupport * (10 - merit)) // adjust to a smaller degree of support due to tighter "budget", but still mostly support. Influence check is not in vanilla
                         {
                             return (Supporter.SupportWeights)supportWeight;
                         }
